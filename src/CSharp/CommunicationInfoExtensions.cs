@@ -1,0 +1,116 @@
+using System.Net.Sockets;
+using System.Text;
+using DirectDataLink.Entities;
+
+namespace DirectDataLink.Extensions
+{
+    /// <summary>
+    /// Provides extension helpers to read responses and manage socket lifecycle for communication contexts.
+    /// </summary>
+    public static class CommunicationInfoExtensions
+    {
+        /// <summary>
+        /// Reads a full response telegram from the network stream associated with the communication info and disconnects the socket.
+        /// </summary>
+        /// <param name="communicationInfo">The communication context containing socket and stream.</param>
+        /// <returns>The complete response XML content as a string, or an empty string when no data is received.</returns>
+        public static string RecievedResponseTelegram(this CommunicationInfo communicationInfo)
+        {
+            string telegramContent = string.Empty;
+
+            while (communicationInfo.Socket!.Connected)
+            {
+                try
+                {
+                    int firstByte, length;
+
+                    //Get header
+                    byte[] header = new byte[4];
+                    firstByte = communicationInfo.NetworkStream!.Read(header, 0, 4);
+                    if (firstByte == 0)
+                    {
+                        break;
+                    }
+
+                    byte[] header4 = new byte[4];
+
+                    for (int i = 0; i < 4; i++)
+                    {
+                        header4[i] = header[3 - i];
+                    }
+
+                    length = BitConverter.ToInt32(header4, 0) - 4;
+
+                    if (length < 0)
+                    {
+                        throw new InvalidDataException("Invalid telegram length header.");
+                    }
+
+                    //Get telegram data
+                    using MemoryStream data = new MemoryStream();
+                    byte[] buffer = new byte[Math.Min(length, 8192)];
+                    firstByte = 0;
+                    while (firstByte != length)
+                    {
+                        int read = communicationInfo.NetworkStream.Read(buffer, 0, Math.Min(buffer.Length, length - firstByte));
+
+                        if (read == 0)
+                        {
+                            break;
+                        }
+
+                        data.Write(buffer, 0, read);
+                        firstByte += read;
+                    }
+
+                    if (firstByte == 0)
+                    {
+                        break;
+                    }
+
+                    telegramContent = Encoding.UTF8.GetString(data.ToArray());
+
+                    communicationInfo.DisconnectSocket();
+                }
+                catch (Exception)
+                {
+                    throw;
+                }
+            }
+
+            communicationInfo.DisconnectSocket();
+
+            return telegramContent;
+        }
+
+        /// <summary>
+        /// Safely closes the network stream and socket if they are open.
+        /// </summary>
+        /// <param name="communicationInfo">The communication context.</param>
+        /// <returns><c>true</c> when the socket is closed or already disconnected; otherwise <c>false</c>.</returns>
+        public static bool DisconnectSocket(this CommunicationInfo communicationInfo)
+        {
+            bool result;
+            if (communicationInfo.Socket != null && communicationInfo.Socket.Connected)
+            {
+                try
+                {
+                    communicationInfo.NetworkStream!.Close();
+                    communicationInfo.Socket.Shutdown(SocketShutdown.Both);
+                    communicationInfo.Socket.Close();
+                    result = true;
+                }
+                catch
+                {
+                    result = false;
+                }
+            }
+            else
+            {
+                return true;
+            }
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace DirectDataLink
+{
+    public static class LoginRequestVariables
+    {
+        public const string USERNAME = "user";
+        public const string PASSWORD = "pwd";
+    }
+}

@@ -1,0 +1,7 @@
+namespace DirectDataLink
+{
+    public static class LoginResponseVariables
+    {
+        public const string ROLES = "roles";
+    }
+}
