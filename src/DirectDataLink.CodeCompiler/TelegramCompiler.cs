@@ -56,7 +56,7 @@ namespace DirectDataLink.CodeCompiler
                 {
                     this.PrepareStructVariables(xAttr);
                 }
-                foreach (var xEle in rootElement.ChildNodes.OfType<XmlElement>())
+                foreach (var xEle in rootElement.ChildNodes.OfType<XmlElement>().ToList())
                 {
                     this.PrepareStructVariables(xEle);
                 }
@@ -259,7 +259,7 @@ namespace DirectDataLink.CodeCompiler
         {
             XmlDocument doc = new XmlDocument();
             StringBuilder sb = new StringBuilder();
-            StringWriter sw = new StringWriter(sb);
+            StringWriter sw = new StringWriterUtf8(sb);
             XmlWriterSettings xmlWriterSettings = new XmlWriterSettings();
             doc.LoadXml(xml);
 
