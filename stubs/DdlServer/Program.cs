@@ -1,6 +1,7 @@
 // Stand-in for the Direct Data Link (DDL) server, the manufacturing system a station talks to; the real server is not rebuilt.
 // It answers each framed request telegram with the same document carrying root/event/result returnCode="0",
 // or, when the telegram cannot be loaded, with returnCode="-1" and a root/event/trace/trace entry.
+using System.Buffers.Binary;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -19,7 +20,7 @@ while (true)
     //Read one telegram: a 4-byte big-endian length that counts itself, then the XML bytes
     byte[] header = new byte[4];
     stream.ReadExactly(header);
-    byte[] request = new byte[(header[0] << 24 | header[1] << 16 | header[2] << 8 | header[3]) - 4];
+    byte[] request = new byte[BinaryPrimitives.ReadInt32BigEndian(header) - 4];
     stream.ReadExactly(request);
 
     XmlDocument answer = new XmlDocument();
@@ -36,9 +37,10 @@ while (true)
     }
 
     byte[] response = Encoding.UTF8.GetBytes(answer.DocumentElement!.OuterXml);
-    int length = response.Length + 4;
-    stream.Write([(byte)(length >> 24), (byte)(length >> 16), (byte)(length >> 8), (byte)length]);
-    stream.Write(response);
+    byte[] frame = new byte[response.Length + 4];
+    BinaryPrimitives.WriteInt32BigEndian(frame, frame.Length);
+    response.CopyTo(frame, 4);
+    stream.Write(frame);
     Console.WriteLine($"Request:{Environment.NewLine}{Encoding.UTF8.GetString(request)}{Environment.NewLine}Answer:{Environment.NewLine}{answer.DocumentElement.OuterXml}");
 }
 
