@@ -26,7 +26,7 @@ namespace DirectDataLink.Extensions
 
                     //Get header
                     byte[] header = new byte[4];
-                    firstByte = communicationInfo.NetworkStream!.Read(header, 0, 4);
+                    firstByte = communicationInfo.NetworkStream!.ReadAtLeast(header, 4, false);
                     if (firstByte == 0)
                     {
                         break;
@@ -56,7 +56,7 @@ namespace DirectDataLink.Extensions
 
                         if (read == 0)
                         {
-                            break;
+                            throw new EndOfStreamException("Incomplete telegram data.");
                         }
 
                         data.Write(buffer, 0, read);

@@ -10,7 +10,7 @@ namespace DirectDataLink
     {
         #region XPath Definition
 
-        private const string XPATH_TRACE_RESPONSE_TELEGRAME = "//root/event/trace/trace";
+        private const string XPATH_TRACE_RESPONSE_TELEGRAME = "//root/event/trace/*";
         private const string XPATH_RESULT_RESPONSE_TELEGRAME = "//root/event/result";
 
         #endregion XPath Definition

@@ -114,7 +114,7 @@ namespace DirectDataLink.CodeCompiler
                 {
                     if (this.methodFactory.ContainsVariable(xChildAttribute.Value))
                     {
-                        xChildAttribute.Value = value;
+                        xChildAttribute.Value = xChildAttribute.Value.Replace(this.methodFactory.GetVariableCallSyntax(pcVariable.Name), value);
                     }
                 }
             }

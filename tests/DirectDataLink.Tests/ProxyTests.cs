@@ -19,7 +19,7 @@ namespace DirectDataLink.Tests
                 "LocationSettings": { "ProcessNo": 1, "LineNo": 2, "StatNo": 3 },
                 "Operations": [ {
                     "Name": "check",
-                    "XMLTemplate": "<root><header version=\"{version}\"><location lineNo=\"{lineNo}\" statNo=\"{statNo}\"/></header><event><check id=\"{id}\"/></event><body><results><value value=\"{results}\"/><other value=\"{others}\"/></results></body></root>",
+                    "XMLTemplate": "<root><header version=\"{version}\"><location lineNo=\"{lineNo}\" statNo=\"{statNo}\"/></header><event><check id=\"{id}\"/></event><body><results><value value=\"{results}\" id=\"{id}\"/><other value=\"{others}\"/></results></body></root>",
                     "RequestVariables": [
                         { "Name": "lineNo", "Type": "Header" }, { "Name": "statNo", "Type": "Header" },
                         { "Name": "version", "Type": "Constant", "Value": "2.1" }, { "Name": "id", "Type": "Standard" },
@@ -59,6 +59,7 @@ namespace DirectDataLink.Tests
             Assert.Equal("2.1,2,3", Values(request, "root/header/@version|root/header/location/@lineNo|root/header/location/@statNo"));
             Assert.Equal("A1", Values(request, "root/event/check/@id"));
             Assert.Equal("1,2,3", Values(request, "root/body/results/value/@value"));
+            Assert.Equal("A1,A1,A1", Values(request, "root/body/results/value/@id"));
             Assert.Equal("x,y", Values(request, "root/body/results/other/@value"));
         }
 
@@ -77,6 +78,7 @@ namespace DirectDataLink.Tests
             Assert.Equal(new[] { "3", "E1", "E2" }, responseErrors.Select(e => e.Code));
             Assert.Equal(new[] { "Blocked", "Part locked", "Late" }, responseErrors.Select(e => e.Text));
             Assert.All(responseErrors, e => Assert.Contains(e.Information, errorMessage));
+            Assert.True(Miscellaneous.ErrorOccurred("""<root><event><result returnCode="0"/><trace><error code="E3"/></trace></event></root>"""));
         }
 
         [Fact]
@@ -95,8 +97,26 @@ namespace DirectDataLink.Tests
             Assert.False(ddl.Pending);
         }
 
+        [Fact]
+        public async Task PerformExecuteOperationReadsAHeaderInPiecesAndRejectsACutTelegram()
+        {
+            using LoopbackDdl ddl = new LoopbackDdl();
+            IDirectDataLinkProxy proxy = Proxy(ddl.Port);
+            const string answer = """<root><event><result returnCode="0" state="OK"/></event></root>""";
+
+            Task<XmlDocument> served = ddl.Answer(answer, headerPiece: 2);
+            Assert.True(proxy.PerformExecuteOperation("check", Request(), out string errorMessage), errorMessage);
+            await served;
+
+            served = ddl.Answer(answer, unsent: 2);
+            Assert.False(proxy.PerformExecuteOperation("check", Request(), out errorMessage));
+            Assert.Equal("Incomplete telegram data.", errorMessage);
+            await served;
+        }
+
         /// <summary>
-        /// A loopback DDL peer on a port the system picks: captures one framed request and answers with the given telegram.
+        /// A loopback DDL peer on a port the system picks: captures one framed request and answers with the given telegram,
+        /// its header sent in two pieces and its body short by the given count of bytes.
         /// </summary>
         private sealed class LoopbackDdl : IDisposable
         {
@@ -108,7 +128,7 @@ namespace DirectDataLink.Tests
 
             public bool Pending => this.listener.Pending();
 
-            public Task<XmlDocument> Answer(string telegram) => Task.Run(() =>
+            public Task<XmlDocument> Answer(string telegram, int headerPiece = 4, int unsent = 0) => Task.Run(() =>
             {
                 using TcpClient client = this.listener.AcceptTcpClient();
                 NetworkStream stream = client.GetStream();
@@ -119,9 +139,11 @@ namespace DirectDataLink.Tests
 
                 byte[] answer = Encoding.UTF8.GetBytes(telegram);
                 byte[] frame = new byte[answer.Length + 4];
-                BinaryPrimitives.WriteInt32BigEndian(frame, frame.Length);
+                BinaryPrimitives.WriteInt32BigEndian(frame, frame.Length + unsent);
                 answer.CopyTo(frame, 4);
-                stream.Write(frame);
+                stream.Write(frame, 0, headerPiece);
+                Thread.Sleep(200);
+                stream.Write(frame, headerPiece, frame.Length - headerPiece);
 
                 XmlDocument xDoc = new XmlDocument();
                 xDoc.Load(new MemoryStream(request));
