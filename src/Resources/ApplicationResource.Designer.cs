@@ -19,14 +19,11 @@ namespace DirectDataLink.Resources
         {
             get
             {
-                object obj = resourceMan;
-                if (obj == null)
+                if (resourceMan == null)
                 {
-                    ResourceManager resourceManager = new ResourceManager("DirectDataLink.Resources.ApplicationResource", typeof(ApplicationResource).Assembly);
-                    resourceMan = resourceManager;
-                    obj = resourceManager;
+                    resourceMan = new ResourceManager("DirectDataLink.Resources.ApplicationResource", typeof(ApplicationResource).Assembly);
                 }
-                return (ResourceManager)obj;
+                return resourceMan;
             }
         }
 
