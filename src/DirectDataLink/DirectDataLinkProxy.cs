@@ -53,13 +53,13 @@ namespace DirectDataLink
             //Return a list containing all compiler variables that hold the line location information
             return new List<CompilerVariable>()
             {
-                new CompilerVariable() { Name = "processNo", Value = this.configuration.LineControl.LocationSettings.ProcessNo.ToString(), IsStruct = false },
-                new CompilerVariable() { Name = "lineNo", Value = this.configuration.LineControl.LocationSettings.LineNo.ToString(), IsStruct = false },
-                new CompilerVariable() { Name = "statNo", Value = this.configuration.LineControl.LocationSettings.StatNo.ToString(), IsStruct = false },
-                new CompilerVariable() { Name = "statIdx", Value = this.configuration.LineControl.LocationSettings.StatIdx.ToString(), IsStruct = false },
-                new CompilerVariable() { Name = "fuNo", Value = this.configuration.LineControl.LocationSettings.FuNo.ToString(), IsStruct = false },
-                new CompilerVariable() { Name = "workPos", Value = this.configuration.LineControl.LocationSettings.WorkPos.ToString(), IsStruct = false },
-                new CompilerVariable() { Name = "toolPos", Value = this.configuration.LineControl.LocationSettings.ToolPos.ToString(), IsStruct = false }
+                new CompilerVariable() { Name = LocationVariables.PROCESS_NO, Value = this.configuration.LineControl.LocationSettings.ProcessNo.ToString(), IsStruct = false },
+                new CompilerVariable() { Name = LocationVariables.LINE_NO, Value = this.configuration.LineControl.LocationSettings.LineNo.ToString(), IsStruct = false },
+                new CompilerVariable() { Name = LocationVariables.STAT_NO, Value = this.configuration.LineControl.LocationSettings.StatNo.ToString(), IsStruct = false },
+                new CompilerVariable() { Name = LocationVariables.STAT_IDX, Value = this.configuration.LineControl.LocationSettings.StatIdx.ToString(), IsStruct = false },
+                new CompilerVariable() { Name = LocationVariables.FU_NO, Value = this.configuration.LineControl.LocationSettings.FuNo.ToString(), IsStruct = false },
+                new CompilerVariable() { Name = LocationVariables.WORK_POS, Value = this.configuration.LineControl.LocationSettings.WorkPos.ToString(), IsStruct = false },
+                new CompilerVariable() { Name = LocationVariables.TOOL_POS, Value = this.configuration.LineControl.LocationSettings.ToolPos.ToString(), IsStruct = false }
             };
         }
 
@@ -192,11 +192,8 @@ namespace DirectDataLink
                         communicationInfo.Message = telegram;
 
                         //Send to the TCP/IP connection
-                        string sOut = communicationInfo.Message;
-                        byte[] bOut;
-                        byte[] bOutLng = new byte[4];
-                        bOut = System.Text.Encoding.UTF8.GetBytes(sOut);
-                        bOutLng = BitConverter.GetBytes((Int32)(bOut.Length + 4));
+                        byte[] bOut = System.Text.Encoding.UTF8.GetBytes(communicationInfo.Message);
+                        byte[] bOutLng = BitConverter.GetBytes(bOut.Length + 4);
                         byte[] bOutRev = new byte[4];
 
                         for (int i = 0; i < 4; i++)
