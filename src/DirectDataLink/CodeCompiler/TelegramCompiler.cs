@@ -235,7 +235,7 @@ namespace DirectDataLink.CodeCompiler
         #endregion
 
         #region Fetch Variable Value
-        private string GetIVariableValueByAlias(string variableAlias)
+        private string GetVariableValueByAlias(string variableAlias)
         {
             var requestVariable = this.operation.RequestVariables.FirstOrDefault(v => v.Alias == variableAlias);
             if (requestVariable != null)

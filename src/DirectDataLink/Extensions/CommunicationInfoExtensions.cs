@@ -22,24 +22,24 @@ namespace DirectDataLink.Extensions
             {
                 try
                 {
-                    int firstByte, length;
+                    int bytesRead, length;
 
                     //Get header
                     byte[] header = new byte[4];
-                    firstByte = communicationInfo.NetworkStream!.ReadAtLeast(header, 4, false);
-                    if (firstByte == 0)
+                    bytesRead = communicationInfo.NetworkStream!.ReadAtLeast(header, 4, false);
+                    if (bytesRead == 0)
                     {
                         break;
                     }
 
-                    byte[] header4 = new byte[4];
+                    byte[] reversedHeader = new byte[4];
 
                     for (int i = 0; i < 4; i++)
                     {
-                        header4[i] = header[3 - i];
+                        reversedHeader[i] = header[3 - i];
                     }
 
-                    length = BitConverter.ToInt32(header4, 0) - 4;
+                    length = BitConverter.ToInt32(reversedHeader, 0) - 4;
 
                     if (length < 0)
                     {
@@ -49,10 +49,10 @@ namespace DirectDataLink.Extensions
                     //Get telegram data
                     using MemoryStream data = new MemoryStream();
                     byte[] buffer = new byte[Math.Min(length, 8192)];
-                    firstByte = 0;
-                    while (firstByte != length)
+                    bytesRead = 0;
+                    while (bytesRead != length)
                     {
-                        int read = communicationInfo.NetworkStream.Read(buffer, 0, Math.Min(buffer.Length, length - firstByte));
+                        int read = communicationInfo.NetworkStream.Read(buffer, 0, Math.Min(buffer.Length, length - bytesRead));
 
                         if (read == 0)
                         {
@@ -60,10 +60,10 @@ namespace DirectDataLink.Extensions
                         }
 
                         data.Write(buffer, 0, read);
-                        firstByte += read;
+                        bytesRead += read;
                     }
 
-                    if (firstByte == 0)
+                    if (bytesRead == 0)
                     {
                         break;
                     }
